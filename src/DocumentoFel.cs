@@ -7,7 +7,8 @@ using System.Xml.Xsl;
 namespace conectorfelv2
 {
     /// <summary>
-    /// Issuer block; every field is a string, so codes and tax ids keep any leading zeros.
+    /// Issuer block; every field but CodigoEstablecimiento is a string, so tax ids keep any
+    /// leading zeros.
     /// </summary>
     class DatosEmisor
     {
@@ -15,9 +16,9 @@ namespace conectorfelv2
         public string CorreoEmisor { get; set; }
         public string NITEmisor { get; set; }
         public string NombreEmisor { get; set; }
-        public string CodigoEstablecimiento { get; set; }
+        public int CodigoEstablecimiento { get; set; }
         public string NombreComercial { get; set; }
-        public string DireccionEmisor { get; set; }
+        public string Direccion { get; set; }
         public string CodigoPostal { get; set; }
         public string Municipio { get; set; }
         public string Departamento { get; set; }
@@ -46,6 +47,7 @@ namespace conectorfelv2
         public string NombreReceptor { get; set; }
         public string CorreoReceptor { get; set; }
         public string TipoEspecial { get; set; }
+        public string Direccion { get; set; }
         public string CodigoPostal { get; set; }
         public string Municipio { get; set; }
         public string Departamento { get; set; }
@@ -59,15 +61,6 @@ namespace conectorfelv2
     {
         public List<TotalImpuesto> TotalImpuestos { get; set; }
         public double GranTotal { get; set; }
-    }
-
-    /// <summary>
-    /// TotalMontoImpuesto is nullable; null means no amount was set, which differs from zero.
-    /// </summary>
-    class ImpuestosResumen
-    {
-        public string NombreComercial { get; set; }
-        public double? TotalMontoImpuesto { get; set; }
     }
 
     class ImporteTotal

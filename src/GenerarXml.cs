@@ -317,10 +317,9 @@ namespace conectorfelv2
                         xml = xml + " <dte:Adenda>\n";
                         if (fel.complemento_walmart!=null)
                         {
-                            // The <WMNumeroOrden> element gets the WMFechaOrden value.
                             xml = xml + "           <Walmart>\n\t\t\t\t" +
                             "<WMNumeroVendedor>" + EscaparXml(fel.complemento_walmart.WMNumeroVendedor) + "</WMNumeroVendedor>\n" +
-                            "\t\t\t\t<WMNumeroOrden>" + EscaparXml(fel.complemento_walmart.WMFechaOrden) + "</WMNumeroOrden>\n" +
+                            "\t\t\t\t<WMNumeroOrden>" + EscaparXml(fel.complemento_walmart.WMNumeroOrden) + "</WMNumeroOrden>\n" +
                             "\t\t\t\t<WMEnviarGLN>" + EscaparXml(fel.complemento_walmart.WMEnviarGLN) + "</WMEnviarGLN>\n" +
                             "\t\t\t\t<WMFechaOrden>" + EscaparXml(fel.complemento_walmart.WMFechaOrden) + "</WMFechaOrden>\n" +
                             "\t\t\t</Walmart>";
@@ -328,7 +327,7 @@ namespace conectorfelv2
                             // These four elements are written a second time as loose siblings
                             // after the <Walmart> element.
                             xml = xml + "<WMNumeroVendedor>" + EscaparXml(fel.complemento_walmart.WMNumeroVendedor) + "</WMNumeroVendedor>\n";
-                            xml = xml + "<WMNumeroOrden>" + EscaparXml(fel.complemento_walmart.WMFechaOrden) + "</WMNumeroOrden>\n";
+                            xml = xml + "<WMNumeroOrden>" + EscaparXml(fel.complemento_walmart.WMNumeroOrden) + "</WMNumeroOrden>\n";
                             xml = xml + "<WMEnviarGLN>" + EscaparXml(fel.complemento_walmart.WMEnviarGLN) + "</WMEnviarGLN>\n";
                             xml = xml + "<WMFechaOrden>" + EscaparXml(fel.complemento_walmart.WMFechaOrden) + "</WMFechaOrden>\n";
                         }
