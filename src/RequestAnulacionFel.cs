@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Text;
 using System.IO;
 using System.Net;
@@ -89,7 +90,7 @@ namespace conectorfelv2
                                             "\"xml_dte\":\"" + firma_realizada.xml + "\"\n" +
                                             "}";
 
-                    WebRequest request = WebRequest.Create("https://certificador.feel.com.gt/fel/anulacion/v2/dte");
+                    WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["url_anulacion"] ?? "https://certificador.feel.com.gt/fel/anulacion/v2/dte");
                     request.Method = "POST";
 
                     string postData = peticion_json;
@@ -245,7 +246,7 @@ namespace conectorfelv2
                     "}";
 
             //Consumo API Firma FEL Emisor START
-            WebRequest request = WebRequest.Create("https://signer-emisores.feel.com.gt/sign_solicitud_firmas/firma_xml");
+            WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["url_firma_emisor"] ?? "https://signer-emisores.feel.com.gt/sign_solicitud_firmas/firma_xml");
             request.Method = "POST";
 
             string postData = peticion_a_firmar;
