@@ -41,6 +41,12 @@ namespace conectorfelv2.Tests
             Assert.Equal(new[] { "1.50", "33.3333", "50.00" }, new[] { "Cantidad", "PrecioUnitario", "Precio" }.Select(n => items[2].Element(Dte + n).Value));
             Assert.Equal(new[] { "IVA=16.82", "PETROLEO=5.00" }, xml.Descendants(Dte + "TotalImpuesto").Select(t => t.Attribute("NombreCorto").Value + "=" + t.Attribute("TotalMontoImpuesto").Value));
             Assert.Equal("172.00", xml.Descendants(Dte + "GranTotal").Single().Value);
+
+            // Optional data given as "" is left out; a missing Descuento is written as zero.
+            Assert.Equal(new[] { "FechaHoraEmision=2026-03-05T14:30:00-06:00", "CodigoMoneda=GTQ", "Tipo=FACT" }, xml.Descendants(Dte + "DatosGenerales").Single().Attributes().Select(a => a.Name + "=" + a.Value));
+            Assert.Null(xml.Descendants(Dte + "Emisor").Single().Attribute("CorreoEmisor"));
+            Assert.Null(xml.Descendants(Dte + "Receptor").Single().Attribute("CorreoReceptor"));
+            Assert.Equal("0.00", items[0].Element(Dte + "Descuento").Value);
         }
 
         [Fact]
@@ -123,15 +129,8 @@ namespace conectorfelv2.Tests
         }
 
         [Fact]
-        public void DatosOpcionalesVaciosSeOmitenYLosDadosSeEscribenEscapados()
+        public void DatosOpcionalesDadosSeEscribenEscapadosYConFormato()
         {
-            var vacios = XmlCertificado(Enviar(FacturaSimple()));
-            XElement generales = vacios.Descendants(Dte + "DatosGenerales").Single();
-            Assert.Equal(new[] { "FechaHoraEmision=2026-03-05T14:30:00-06:00", "CodigoMoneda=GTQ", "Tipo=FACT" }, generales.Attributes().Select(a => a.Name + "=" + a.Value));
-            Assert.Null(vacios.Descendants(Dte + "Emisor").Single().Attribute("CorreoEmisor"));
-            Assert.Null(vacios.Descendants(Dte + "Receptor").Single().Attribute("CorreoReceptor"));
-            Assert.Equal("0.00", vacios.Descendants(Dte + "Descuento").Single().Value);
-
             var fel = new RequestCertificacionFel();
             fel.Datos_generales("GTQ", "2026-12-31 23:59:58", "FACT", "SI", "100000001", "1");
             fel.Datos_emisor("GEN", 2, "01001", "ventas@emisor.gt", "GT", "GUATEMALA", "GUATEMALA", "Zona 1", NitEmisor, "Emisor \"Uno\"", "Tienda");
