@@ -308,11 +308,10 @@ namespace conectorfelv2
                           "    </dte:DTE>\n";
 
                     
-                    // Only when fel.adendas is not empty does the block appear. The Walmart
-                    // section is written only inside that block, so it is dropped when there are
-                    // no adendas.
+                    // The block appears only when there are adendas or a Walmart section, which
+                    // is written inside it.
                     int cantidad_adendas = fel.adendas.Select(c => c).Count();
-                    if (cantidad_adendas != 0)
+                    if (cantidad_adendas != 0 || fel.complemento_walmart != null)
                     {   
                         xml = xml + " <dte:Adenda>\n";
                         if (fel.complemento_walmart!=null)
@@ -323,13 +322,6 @@ namespace conectorfelv2
                             "\t\t\t\t<WMEnviarGLN>" + EscaparXml(fel.complemento_walmart.WMEnviarGLN) + "</WMEnviarGLN>\n" +
                             "\t\t\t\t<WMFechaOrden>" + EscaparXml(fel.complemento_walmart.WMFechaOrden) + "</WMFechaOrden>\n" +
                             "\t\t\t</Walmart>";
-                            
-                            // These four elements are written a second time as loose siblings
-                            // after the <Walmart> element.
-                            xml = xml + "<WMNumeroVendedor>" + EscaparXml(fel.complemento_walmart.WMNumeroVendedor) + "</WMNumeroVendedor>\n";
-                            xml = xml + "<WMNumeroOrden>" + EscaparXml(fel.complemento_walmart.WMNumeroOrden) + "</WMNumeroOrden>\n";
-                            xml = xml + "<WMEnviarGLN>" + EscaparXml(fel.complemento_walmart.WMEnviarGLN) + "</WMEnviarGLN>\n";
-                            xml = xml + "<WMFechaOrden>" + EscaparXml(fel.complemento_walmart.WMFechaOrden) + "</WMFechaOrden>\n";
                         }
 
                         for(int i=0; i < cantidad_adendas;i++)
@@ -351,9 +343,8 @@ namespace conectorfelv2
                 }
                 catch(Exception ex)
                 {
-                    // If building the string fails, respuesta is filled with an error, but
-                    // validation still runs below and overwrites it: success then parses the
-                    // partial xml string.
+                    // If building the string fails, the error is returned at once, so the
+                    // partial xml string is never validated or parsed.
                     respuesta.resultado = false;
                     respuesta.cantidad_errores = 1;
                     respuesta.descripcion = "Ocurrio un error inesperado " + ex.Message;
@@ -362,6 +353,7 @@ namespace conectorfelv2
                     respuesta.errores.Add("");
                     respuesta.xml = "";
                     respuesta.tipo_operacion = "CERTIFICACION";
+                    return respuesta;
                 }
                 
                 ValidacionGeneralDatos validacion = new ValidacionGeneralDatos();
@@ -388,8 +380,7 @@ namespace conectorfelv2
                     respuesta.resultado = true;
                     respuesta.cantidad_errores = 0;
                     respuesta.descripcion = "XML Generado Correctamente.";
-                    // On success errores is null, whereas the cancellation branch adds an empty
-                    // string to it instead. Callers have to handle both.
+                    // On success errores is null, as in the cancellation branch.
                     respuesta.errores = null;
                     respuesta.xml = converXml.ToString();
                     respuesta.tipo_operacion = "CERTIFICACION";
@@ -454,9 +445,7 @@ namespace conectorfelv2
                     respuesta.resultado = true;
                     respuesta.cantidad_errores = 0;
                     respuesta.descripcion = "XML Generado Correctamente.";
-                    // On success the cancellation branch appends "" to errores, so errores is not
-                    // empty even though cantidad_errores is 0.
-                    respuesta.errores.Add("");
+                    respuesta.errores = null;
                     respuesta.xml = converXml.ToString();
                     respuesta.tipo_operacion = "ANULACION";
                 }
@@ -467,8 +456,8 @@ namespace conectorfelv2
 
         /// <summary>
         /// Pretty-prints the XML without a declaration and POSTs it, labelled as application/json,
-        /// to the signing endpoint. The method always returns false, and the summary string it
-        /// builds is never returned.
+        /// to the signing endpoint. It returns true when the service answers resultado true; the
+        /// summary string it builds is not returned.
         /// </summary>
         public bool firma_xml_emisor(string xml_a_firmar)
         {
@@ -509,6 +498,7 @@ namespace conectorfelv2
             // bool, whose ToString() is "True".
             if (xmlFirmado["resultado"].ToString()=="True")
             {
+                resultado = true;
                 resultado_string = "respuesta:true, ";
                 resultado_string = resultado_string + "origen:" + xmlFirmado["origen"] + ", ";
                 resultado_string = resultado_string + "cantidad_errores:" + xmlFirmado["cantidad_errores"] + ", ";

@@ -77,7 +77,7 @@ namespace conectorfelv2
         /// <param name="MontoGravable1"></param>
         /// <param name="MontoImpuesto1"></param>
         /// <returns></returns>
-        bool Item_un_impuesto(string BienOServicio, string UnidadMedida , string Cantidad, string Descripcion, Int32 NumeroLinea, string Precio, string PrecioUnitario, string Descuento, string Total, string NombreCorto1, Int32 CodigoUnidadGravable1, string CantidadUnidadesGravables1, string MontoGravable1, string MontoImpuesto1);
+        bool Item_un_impuesto(string BienOServicio, string UnidadMedida , string Cantidad, string Descripcion, Int32 NumeroLinea, string PrecioUnitario, string Precio, string Descuento, string Total, string NombreCorto1, Int32 CodigoUnidadGravable1, string CantidadUnidadesGravables1, string MontoGravable1, string MontoImpuesto1);
 
 
 
@@ -103,7 +103,7 @@ namespace conectorfelv2
         /// <param name="MontoGravable2"></param>
         /// <param name="MontoImpuesto2"></param>
         /// <returns></returns>
-        bool Item_dos_impuestos(string BienOServicio, string UnidadMedida, string Cantidad, string Descripcion, Int32 NumeroLinea, string Precio, string PrecioUnitario, string Descuento, string Total, string NombreCorto1, Int32 CodigoUnidadGravable1, string CantidadUnidadesGravables1, string MontoGravable1, string MontoImpuesto1, string NombreCorto2, Int32 CodigoUnidadGravable2, string CantidadUnidadesGravables2, string MontoGravable2, string MontoImpuesto2);
+        bool Item_dos_impuestos(string BienOServicio, string UnidadMedida, string Cantidad, string Descripcion, Int32 NumeroLinea, string PrecioUnitario, string Precio, string Descuento, string Total, string NombreCorto1, Int32 CodigoUnidadGravable1, string CantidadUnidadesGravables1, string MontoGravable1, string MontoImpuesto1, string NombreCorto2, Int32 CodigoUnidadGravable2, string CantidadUnidadesGravables2, string MontoGravable2, string MontoImpuesto2);
 
 
 
@@ -119,7 +119,7 @@ namespace conectorfelv2
         /// <param name="Descuento"></param>
         /// <param name="Total"></param>
         /// <returns></returns>
-        bool Item_sin_impuesto(string BienOServicio, string UnidadMedida, string Cantidad, string Descripcion, Int32 NumeroLinea, string Precio, string PrecioUnitario, string Descuento, string Total);
+        bool Item_sin_impuesto(string BienOServicio, string UnidadMedida, string Cantidad, string Descripcion, Int32 NumeroLinea, string PrecioUnitario, string Precio, string Descuento, string Total);
 
 
         /// <summary>

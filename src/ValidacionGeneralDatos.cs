@@ -43,7 +43,7 @@ namespace conectorfelv2
                     // Passing true makes the helper cast the value to string, so these fields must
                     // be strings. The label given is what appears inside the brackets of the
                     // message.
-                    comprobacion_datos_vacios(CorreFechaHoraEmisionoEmisor, "CorreFechaHoraEmisionoEmisor", true);
+                    comprobacion_datos_vacios(CorreFechaHoraEmisionoEmisor, "FechaHoraEmision", true);
                     comprobacion_datos_vacios(CodigoMoneda, "CodigoMoneda", true);
                     comprobacion_datos_vacios(Tipo, "Tipo", true);
 
@@ -318,7 +318,7 @@ namespace conectorfelv2
                         for (int i = 0; i < complemento_cambiaria.abono.Count(); i++)
                         {
                             comprobacion_datos_vacios(complemento_cambiaria.abono[i].FechaVencimiento, "FechaVencimiento, del abono No. "+(i+1)+" del complemento (" + complemento.GetType().Name.ToString() + "), Complemento No. " + (posicion + 1), true);
-                            comprobacion_datos_vacios(complemento_cambiaria.abono[i].NumeroAbono, "NumeroAbono, del abono No. " + (i + 1) + " del complemento ("+complemento.GetType().Name.ToString()+")), Complemento No. " + (posicion + 1), false);
+                            comprobacion_datos_vacios(complemento_cambiaria.abono[i].NumeroAbono, "NumeroAbono, del abono No. " + (i + 1) + " del complemento ("+complemento.GetType().Name.ToString()+"), Complemento No. " + (posicion + 1), false);
                             // This message leaves out the add-on type name, unlike the two lines
                             // above it.
                             comprobacion_datos_vacios(complemento_cambiaria.abono[i].MontoAbono, "MontoAbono, del abono No. "+(i+1)+" del Complemento No. " + (posicion + 1), false);

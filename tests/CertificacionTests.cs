@@ -63,9 +63,14 @@ namespace conectorfelv2.Tests
             Assert.StartsWith("respuesta:true, ", resultado);
             XElement adenda = XmlCertificado(resultado).Descendants(Dte + "Adenda").Single();
             Assert.Equal(new[] { "1234", "4500012345", "7401234567890", "2026-03-01" }, adenda.Element("Walmart").Elements().Select(e => e.Value));
-            Assert.Equal("4500012345", adenda.Element("WMNumeroOrden").Value);
+            Assert.Empty(adenda.Elements().Where(e => e.Name.LocalName.StartsWith("WM")));
             Assert.Equal("OC-77", adenda.Element("OrdenCompra").Value);
             Assert.Equal("C&1", adenda.Element("Codigo_x0020_Cliente").Value);
+
+            // Without other addenda the retailer data still travels.
+            var sin_adendas = FacturaSimple();
+            sin_adendas.Complemento_walmart("1234", "4500012345", "7401234567890", "2026-03-01");
+            Assert.Equal("4500012345", XmlCertificado(Enviar(sin_adendas)).Descendants("Walmart").Single().Element("WMNumeroOrden").Value);
         }
 
         [Fact]
@@ -136,7 +141,7 @@ namespace conectorfelv2.Tests
             fel.Datos_emisor("GEN", 2, "01001", "ventas@emisor.gt", "GT", "GUATEMALA", "GUATEMALA", "Zona 1", NitEmisor, "Emisor \"Uno\"", "Tienda");
             fel.Datos_receptor("CF", "Perez & Hijos <S.A.>", "01001", "compras@ph.gt", "GT", "GUATEMALA", "GUATEMALA", "Zona 'A'", "EXT");
             fel.Frases(4, 1, "2026-1", "2026-01-01");
-            fel.Item_sin_impuesto("B", "UNI", "3", "Tornillo 1/4\" <acero>", 1, "0.123456", "0.37", "0.0003", "0.37");
+            ((IApifel)fel).Item_sin_impuesto(BienOServicio: "B", UnidadMedida: "UNI", Cantidad: "3", Descripcion: "Tornillo 1/4\" <acero>", NumeroLinea: 1, PrecioUnitario: "0.123456", Precio: "0.37", Descuento: "0.0003", Total: "0.37");
             fel.Totales("0.37");
 
             var dados = XmlCertificado(Enviar(fel));
