@@ -22,18 +22,17 @@ namespace conectorfelv2
             // would reach the cast below.
             if ("DocumentoFel".Equals(transaccion.GetType().Name.ToString()))
             {
-                var transaccion2 = (DocumentoFel)transaccion;
+                var fel = (DocumentoFel)transaccion;
 
                 // comprobacion_nodos_nulos returns true when the section is missing, hence the
                 // negated test. Each section is checked on its own, so one missing section does
                 // not stop the others being reported.
-                var result1 = comprobacion_nodos_nulos(transaccion2.datos_generales);
-                if (!result1)
+                if (!comprobacion_nodos_nulos(fel.datos_generales))
                 {
 
-                    var DatosGenerales = transaccion2.datos_generales;
+                    var DatosGenerales = fel.datos_generales;
                     //-------------- datos generales requeridos y que son datos todos obligatorios --------------
-                    var CorreFechaHoraEmisionoEmisor = DatosGenerales.FechaHoraEmision;
+                    var FechaHoraEmision = DatosGenerales.FechaHoraEmision;
                     var CodigoMoneda = DatosGenerales.CodigoMoneda;
                     var Tipo = DatosGenerales.Tipo;
                     var NumeroAcceso = DatosGenerales.NumeroAcceso;
@@ -43,7 +42,7 @@ namespace conectorfelv2
                     // Passing true makes the helper cast the value to string, so these fields must
                     // be strings. The label given is what appears inside the brackets of the
                     // message.
-                    comprobacion_datos_vacios(CorreFechaHoraEmisionoEmisor, "FechaHoraEmision", true);
+                    comprobacion_datos_vacios(FechaHoraEmision, "FechaHoraEmision", true);
                     comprobacion_datos_vacios(CodigoMoneda, "CodigoMoneda", true);
                     comprobacion_datos_vacios(Tipo, "Tipo", true);
 
@@ -54,12 +53,11 @@ namespace conectorfelv2
                 }
 
 
-                var result2 = comprobacion_nodos_nulos(transaccion2.datos_emisor);
-                if (!result2)
+                if (!comprobacion_nodos_nulos(fel.datos_emisor))
                 {
                     //--------------- datos emisor --------------
 
-                    var datos_emisor = transaccion2.datos_emisor;
+                    var datos_emisor = fel.datos_emisor;
 
                     var CorreoEmisor = datos_emisor.CorreoEmisor;
                     var CodigoEstablecimiento = datos_emisor.CodigoEstablecimiento;
@@ -93,10 +91,9 @@ namespace conectorfelv2
 
 
 
-                var resul3 = comprobacion_nodos_nulos(transaccion2.datos_receptor);
-                if (!resul3)
+                if (!comprobacion_nodos_nulos(fel.datos_receptor))
                 {
-                    var datos_receptor = transaccion2.datos_receptor;
+                    var datos_receptor = fel.datos_receptor;
                     var IDReceptor = datos_receptor.IDReceptor;
                     var CorreoReceptor = datos_receptor.CorreoReceptor;
                     var NombreReceptor = datos_receptor.NombreReceptor;
@@ -124,19 +121,19 @@ namespace conectorfelv2
 
                 // The phrase, item, tax and add-on collections are read without a null check, so
                 // they must be non-null lists. An empty list is fine, except for items.
-                var cantidad_frases = transaccion2.frases.Count;
+                var cantidad_frases = fel.frases.Count;
                 if (cantidad_frases == 0)
                 {
                     
                 }
                 else
                 {
-                    for (int i = 0; i < transaccion2.frases.Count; i++)
+                    for (int i = 0; i < fel.frases.Count; i++)
                     {
                         // Positions in messages are 1-based. For example, i = 0 is reported as
                         // "Frase No. 1".
-                        comprobacion_datos_vacios(transaccion2.frases[i].TipoFrase, "TipoFrase, de la Frase No. " + (i + 1), false);
-                        comprobacion_datos_vacios(transaccion2.frases[i].CodigoEscenario, "CodigoEscenario de la Frase No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.frases[i].TipoFrase, "TipoFrase, de la Frase No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.frases[i].CodigoEscenario, "CodigoEscenario de la Frase No. " + (i + 1), false);
                     }
                 }
 
@@ -145,40 +142,40 @@ namespace conectorfelv2
 
 
 
-                var cantidad_items = transaccion2.items.Count;
+                var cantidad_items = fel.items.Count;
                 // At least one item is required. An empty list adds a single error and skips the
                 // tax checks.
                 if (cantidad_items > 0)
                 {
                     //--------------- Items ---------------
-                    for (int i = 0; i < transaccion2.items.Count; i++)
+                    for (int i = 0; i < fel.items.Count; i++)
                     {
-                        comprobacion_datos_vacios(transaccion2.items[i].BienOServicio, "BienOServicio, del Detalle No. " + (i + 1), true);
-                        comprobacion_datos_vacios(transaccion2.items[i].Cantidad, "Cantidad, del Detalle No. " + (i + 1), false);
-                        comprobacion_datos_vacios(transaccion2.items[i].Descripcion, "Descripcion, del Detalle No. " + (i + 1), true);
-                        comprobacion_datos_vacios(transaccion2.items[i].NumeroLinea, "NumeroLinea, del Detalle No. " + (i + 1), false);
-                        comprobacion_datos_vacios(transaccion2.items[i].Precio, "Precio, del Detalle No. " + (i + 1), false);
-                        comprobacion_datos_vacios(transaccion2.items[i].PrecioUnitario, "PrecioUnitario, del Detalle No. " + (i + 1), false);
-                        comprobacion_datos_vacios(transaccion2.items[i].Total, "Total, del Detalle No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.items[i].BienOServicio, "BienOServicio, del Detalle No. " + (i + 1), true);
+                        comprobacion_datos_vacios(fel.items[i].Cantidad, "Cantidad, del Detalle No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.items[i].Descripcion, "Descripcion, del Detalle No. " + (i + 1), true);
+                        comprobacion_datos_vacios(fel.items[i].NumeroLinea, "NumeroLinea, del Detalle No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.items[i].Precio, "Precio, del Detalle No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.items[i].PrecioUnitario, "PrecioUnitario, del Detalle No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.items[i].Total, "Total, del Detalle No. " + (i + 1), false);
 
 
 
 
                         //----- impuestos_detalle -----
-                        var cantidad_impu_detalle = transaccion2.items[i].impuestos_detalle.Count;
+                        var cantidad_impu_detalle = fel.items[i].impuestos_detalle.Count;
                         if (cantidad_impu_detalle == 0)
                         {
                            
                         }
                         else
                         {
-                            for (int j = 0; j < transaccion2.items[i].impuestos_detalle.Count; j++)
+                            for (int j = 0; j < fel.items[i].impuestos_detalle.Count; j++)
                             {
                                 // Messages name both positions. For example, j = 1 on item i = 2
                                 // reads "Impuesto No. 2 del Detalle No. 3".
-                                comprobacion_datos_vacios(transaccion2.items[i].impuestos_detalle[j].NombreCorto, "NombreCorto del Impuesto No. " + (j + 1) + " del Detalle No. " + (i + 1), true);
-                                comprobacion_datos_vacios(transaccion2.items[i].impuestos_detalle[j].MontoImpuesto, "MontoImpuesto del Impuesto No. " + (j + 1) + " del Detalle No. " + (i + 1), false);
-                                comprobacion_datos_vacios(transaccion2.items[i].impuestos_detalle[j].CodigoUnidadGravable, "CodigoUnidadGravable del Impuesto No. " + (j + 1) + " del Detalle No. " + (i + 1), false);
+                                comprobacion_datos_vacios(fel.items[i].impuestos_detalle[j].NombreCorto, "NombreCorto del Impuesto No. " + (j + 1) + " del Detalle No. " + (i + 1), true);
+                                comprobacion_datos_vacios(fel.items[i].impuestos_detalle[j].MontoImpuesto, "MontoImpuesto del Impuesto No. " + (j + 1) + " del Detalle No. " + (i + 1), false);
+                                comprobacion_datos_vacios(fel.items[i].impuestos_detalle[j].CodigoUnidadGravable, "CodigoUnidadGravable del Impuesto No. " + (j + 1) + " del Detalle No. " + (i + 1), false);
 
                             }
                         }
@@ -196,7 +193,7 @@ namespace conectorfelv2
 
 
 
-                var cantidad_impuestos_resumen = transaccion2.impuestos_resumen.Count;
+                var cantidad_impuestos_resumen = fel.impuestos_resumen.Count;
                 if (cantidad_impuestos_resumen == 0)
                 {
                     
@@ -204,21 +201,20 @@ namespace conectorfelv2
                 else
                 {
                     //--------------- Seccion de Impuestos Resumen ---------------
-                    for (int i = 0; i < transaccion2.impuestos_resumen.Count; i++)
+                    for (int i = 0; i < fel.impuestos_resumen.Count; i++)
                     {
-                        comprobacion_datos_vacios(transaccion2.impuestos_resumen[i].NombreCorto, "NombreCorto, de la seccion TotalImpuestos No. " + (i + 1), true);
-                        comprobacion_datos_vacios(transaccion2.impuestos_resumen[i].TotalMontoImpuesto, "MontoImpuesto, de la seccion TotalImpuestos No. " + (i + 1), false);
+                        comprobacion_datos_vacios(fel.impuestos_resumen[i].NombreCorto, "NombreCorto, de la seccion TotalImpuestos No. " + (i + 1), true);
+                        comprobacion_datos_vacios(fel.impuestos_resumen[i].TotalMontoImpuesto, "MontoImpuesto, de la seccion TotalImpuestos No. " + (i + 1), false);
                     }
                 }
 
 
                 // Only GranTotal is checked inside totales, and only for null.
-                var result4 = comprobacion_nodos_nulos(transaccion2.totales);
-                if (!result4)
+                if (!comprobacion_nodos_nulos(fel.totales))
                 {
                     //----------- totales ----------
 
-                    var granTotal = transaccion2.totales.GranTotal;
+                    var granTotal = fel.totales.GranTotal;
                     comprobacion_datos_vacios(granTotal, "GranTotal", false);
 
                 }
@@ -229,7 +225,7 @@ namespace conectorfelv2
 
                 // Each add-on is checked by its position, so the messages count from 1 in list
                 // order.
-                var cantidad_complementos = transaccion2.complementos.Count;
+                var cantidad_complementos = fel.complementos.Count;
                 if (cantidad_complementos == 0)
                 {
                   
@@ -238,7 +234,7 @@ namespace conectorfelv2
                 {
                     for (int i = 0; i < cantidad_complementos; i++)
                     {
-                        valida_complementos(transaccion2.complementos[i], i);
+                        valida_complementos(fel.complementos[i], i);
                     }
                 }
 
@@ -252,15 +248,15 @@ namespace conectorfelv2
             // running for one object.
             if ("AnulacionFel".Equals(transaccion.GetType().Name.ToString()))
             {
-                var transaccion2 = (AnulacionFel)transaccion;
+                var anulacion = (AnulacionFel)transaccion;
 
 
-                var FechaHoraAnulacion = transaccion2.FechaHoraAnulacion;
-                var NITEmisor = transaccion2.NITEmisor;
-                var FechaEmisionDocumentoAnular = transaccion2.FechaEmisionDocumentoAnular;
-                var IDReceptor = transaccion2.IDReceptor;
-                var NumeroDocumentoAAnular = transaccion2.NumeroDocumentoAAnular;
-                var MotivoAnulacion = transaccion2.MotivoAnulacion;
+                var FechaHoraAnulacion = anulacion.FechaHoraAnulacion;
+                var NITEmisor = anulacion.NITEmisor;
+                var FechaEmisionDocumentoAnular = anulacion.FechaEmisionDocumentoAnular;
+                var IDReceptor = anulacion.IDReceptor;
+                var NumeroDocumentoAAnular = anulacion.NumeroDocumentoAAnular;
+                var MotivoAnulacion = anulacion.MotivoAnulacion;
 
                 // Every cancellation field must be a non-empty string, and each failure adds its
                 // own message.
@@ -378,8 +374,8 @@ namespace conectorfelv2
             {
                 if (validar_vacio == true)
                 {
-                    string iden_trans = (string)campo;
-                    if (!string.IsNullOrEmpty(iden_trans))
+                    string valor = (string)campo;
+                    if (!string.IsNullOrEmpty(valor))
                     {
                        
                     }
