@@ -330,10 +330,10 @@ namespace conectorfelv2
                            // replaces characters that are not allowed in names with _xHHHH_
                            // sequences, so a key such as "Orden Compra" becomes
                            // "Orden_x0020_Compra".
-                           foreach(string llaver in fel.adendas[i].adenda.Keys)
+                           foreach(string llave in fel.adendas[i].adenda.Keys)
                            {
-                                string nombre_adenda = XmlConvert.EncodeName(llaver);
-                                xml = xml + "<"+nombre_adenda+">"+EscaparXml(fel.adendas[i].adenda[llaver])+"</" + nombre_adenda + ">\n";
+                                string nombre_adenda = XmlConvert.EncodeName(llave);
+                                xml = xml + "<"+nombre_adenda+">"+EscaparXml(fel.adendas[i].adenda[llave])+"</" + nombre_adenda + ">\n";
                            }
                         }
                         xml = xml + " </dte:Adenda>";
@@ -491,8 +491,8 @@ namespace conectorfelv2
             dataStream.Close();
             response.Close();
 
-            JavaScriptSerializer JSS = new JavaScriptSerializer();
-            Dictionary<object, object> xmlFirmado = JSS.Deserialize<Dictionary<object, object>>(responseFromServer);
+            JavaScriptSerializer serializer = new JavaScriptSerializer();
+            Dictionary<object, object> xmlFirmado = serializer.Deserialize<Dictionary<object, object>>(responseFromServer);
             
             // Indexing a missing key throws KeyNotFoundException. A JSON true deserialises to a
             // bool, whose ToString() is "True".

@@ -402,22 +402,22 @@ namespace conectorfelv2
         public bool Complemento_especial(string IDComplemento, string NombreComplemento, string URIComplemento, string RetencionISR, string RetencionIVA, string TotalMenosRetenciones)
         {
             bool retorno = true;
-            ComplementoFacturaEspecial complementocheni = new ComplementoFacturaEspecial();
+            ComplementoFacturaEspecial complementoespecial = new ComplementoFacturaEspecial();
 
-            complementocheni.IDComplemento = IDComplemento;
-            complementocheni.NombreComplemento = NombreComplemento;
-            complementocheni.URIComplemento = URIComplemento;
+            complementoespecial.IDComplemento = IDComplemento;
+            complementoespecial.NombreComplemento = NombreComplemento;
+            complementoespecial.URIComplemento = URIComplemento;
 
-            complementocheni.RetencionISR = Convert.ToDouble(RetencionISR);
+            complementoespecial.RetencionISR = Convert.ToDouble(RetencionISR);
 
             if (RetencionIVA != "")
             {
-                complementocheni.RetencionIVA = Convert.ToDouble(RetencionIVA);
+                complementoespecial.RetencionIVA = Convert.ToDouble(RetencionIVA);
             }
 
-            complementocheni.TotalMenosRetenciones = Convert.ToDouble(TotalMenosRetenciones);
+            complementoespecial.TotalMenosRetenciones = Convert.ToDouble(TotalMenosRetenciones);
 
-            this.documento_fel.complementos.Add(complementocheni);
+            this.documento_fel.complementos.Add(complementoespecial);
 
             return retorno;
         }
