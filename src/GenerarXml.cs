@@ -530,8 +530,7 @@ namespace conectorfelv2
         public bool comprobacion_datos_vacios(Object campo, string nombre_campo,bool validar_vacio)
         {
             bool resultado = false;
-            var comparacion = campo == null;
-            if (comparacion == false)
+            if (campo != null)
             {
                 resultado = true;
             }
@@ -541,9 +540,7 @@ namespace conectorfelv2
                 {
                     // This path is reached only when campo is null, so the cast yields null and
                     // IsNullOrEmpty is true.
-                    string nuevo_valor = (string)campo;
-                    bool empty_comprobacion = string.IsNullOrEmpty(nuevo_valor);
-                    if (empty_comprobacion == true)
+                    if (string.IsNullOrEmpty((string)campo))
                     {
                         resultado = true;
                     }
@@ -685,9 +682,9 @@ namespace conectorfelv2
                     
                     complement_fact_esp = "<dte:Complemento IDComplemento=\"" + IDComplemento + "\" NombreComplemento=\"" + NombreComplemento + "\" URIComplemento=\"" + URIComplemento + "\">\n" +
                         "               <cfe:RetencionesFacturaEspecial Version=\"1\" xsi:schemaLocation=\"http://www.sat.gob.gt/face2/ComplementoFacturaEspecial/0.1.0 C:\\Users\\User\\Desktop\\FEL\\Esquemas\\GT_Complemento_Fac_Especial-0.1.0.xsd\" xmlns:cfe=\"http://www.sat.gob.gt/face2/ComplementoFacturaEspecial/0.1.0\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">\n" +
-                        "\t<cfe:RetencionISR>" + Convert.ToDouble((object)fact_esp_retencion_isr).ToString("0.00########") + "</cfe:RetencionISR>\n" +
+                        "\t<cfe:RetencionISR>" + Convert.ToDouble(fact_esp_retencion_isr).ToString("0.00########") + "</cfe:RetencionISR>\n" +
                         fact_esp_retencion_iva +
-                        "\t<cfe:TotalMenosRetenciones>"+ Convert.ToDouble((object)fact_esp_retencion_mtotal).ToString("0.00########") + "</cfe:TotalMenosRetenciones>\n" +
+                        "\t<cfe:TotalMenosRetenciones>"+ Convert.ToDouble(fact_esp_retencion_mtotal).ToString("0.00########") + "</cfe:TotalMenosRetenciones>\n" +
                         "</cfe:RetencionesFacturaEspecial>\n\n" +
 
                         "                </dte:Complemento>";

@@ -74,10 +74,9 @@ namespace conectorfelv2
             }
             else
             {
-                Respuesta firma_realizada = new Respuesta();
                 // Signing must finish before the certifier request is built, because the certifier
                 // receives the signed document from the signer, not the unsigned XML.
-                firma_realizada = Firma_Xml_Emisor(datos_XML.xml, datos_XML.tipo_operacion, alias_pfx, llave_pfx);
+                Respuesta firma_realizada = Firma_Xml_Emisor(datos_XML.xml, datos_XML.tipo_operacion, alias_pfx, llave_pfx);
                 if (firma_realizada.resultado == true)
                 {
 
@@ -93,8 +92,6 @@ namespace conectorfelv2
                     WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["url_anulacion"] ?? "https://certificador.feel.com.gt/fel/anulacion/v2/dte");
                     request.Method = "POST";
 
-                    string postData = peticion_json;
-
                     // With GeneraTransaccion set, request and response files are appended under
                     // C:/FEL named by identificador. The folder must already exist, and reusing an
                     // identificador appends to the same files.
@@ -106,7 +103,7 @@ namespace conectorfelv2
                         }
                     }
 
-                    byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+                    byte[] byteArray = Encoding.UTF8.GetBytes(peticion_json);
 
                     request.ContentType = "application/json";
                     // The certifier authenticates with these three headers. identificador also
@@ -249,8 +246,7 @@ namespace conectorfelv2
             WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["url_firma_emisor"] ?? "https://signer-emisores.feel.com.gt/sign_solicitud_firmas/firma_xml");
             request.Method = "POST";
 
-            string postData = peticion_a_firmar;
-            byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+            byte[] byteArray = Encoding.UTF8.GetBytes(peticion_a_firmar);
 
             request.ContentType = "application/json";
             request.ContentLength = byteArray.Length;

@@ -489,10 +489,9 @@ namespace conectorfelv2
             }
             else
             {
-                Respuesta firma_realizada = new Respuesta();
                 // The XML must be signed before it is submitted, because the certifier gets the
                 // signer's output.
-                firma_realizada = Firma_Xml_Emisor(datos_XML.xml, datos_XML.tipo_operacion, alias_pfx, llave_pfx);
+                Respuesta firma_realizada = Firma_Xml_Emisor(datos_XML.xml, datos_XML.tipo_operacion, alias_pfx, llave_pfx);
                 if (firma_realizada.resultado == true)
                 {
 
@@ -508,8 +507,6 @@ namespace conectorfelv2
                     WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["url_certificacion"] ?? "https://certificador.feel.com.gt/fel/certificacion/v2/dte");
                     request.Method = "POST";
 
-                    string postData = peticion_json;
-
                     if (GeneraTransaccion)
                     {
                         using (StreamWriter outputFile = File.AppendText("C:/FEL/" + identificador + "_PETICION.json"))
@@ -518,7 +515,7 @@ namespace conectorfelv2
                         }
                     }
 
-                    byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+                    byte[] byteArray = Encoding.UTF8.GetBytes(peticion_json);
 
                     request.ContentType = "application/json";
                     request.Headers.Add("usuario", prefijo);
@@ -666,8 +663,7 @@ namespace conectorfelv2
             WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["url_firma_emisor"] ?? "https://signer-emisores.feel.com.gt/sign_solicitud_firmas/firma_xml");
             request.Method = "POST";
 
-            string postData = peticion_a_firmar;
-            byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+            byte[] byteArray = Encoding.UTF8.GetBytes(peticion_a_firmar);
 
             request.ContentType = "application/json";
             request.ContentLength = byteArray.Length;
